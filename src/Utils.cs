@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJSON;
+
+namespace MiraTra
+{
+    public static class Utils
+    {
+        public static string EncodeQuery(Dictionary<string, JSONNode> parameters)
+        {
+            List<string> qq = new List<string>();
+            foreach (KeyValuePair<string, JSONNode> p in parameters)
+            {
+                // Only values are escaped, and the JSON serialization of each value is what gets
+                // encoded. Keys are inserted raw.
+                qq.Add(p.Key + "=" + Uri.EscapeDataString(p.Value.ToString()));
+            }
+            return string.Join("&", qq.ToArray());
+        }
+
+        public static JSONClass GenContext()
+        {
+            JSONClass ctx = new JSONClass();
+            ctx["env"] = "vam";
+            ctx["ctx"] = Const.Ctx;
+            ctx["ver"] = "38";
+            // Embeds the newest user-data file's text as a string, or "{}" when none exists.
+            ctx["local"] = FM.ReadUserData();
+            return ctx;
+        }
+    }
+}
