@@ -3,7 +3,6 @@ using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 using MVR.FileManagement;
-using MiraTra.Utils;
 using UnityEngine.EventSystems;
 using SimpleJSON;
 
@@ -12,9 +11,7 @@ namespace MiraTra
     /// <summary>
     /// Process-wide references set during Init; the UI helpers read manager from here.
     /// </summary>
-    public static class Globals
+    public static partial class Globals
     {
-        public static MiraTra mvrScript { get; set; }
-        public static MVRScriptUI manager { get; set; }
     }
 }

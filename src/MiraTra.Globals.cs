@@ -5,7 +5,7 @@ namespace MiraTra
     /// <summary>
     /// Static fields start null or false until assigned elsewhere; read them only after setup.
     /// </summary>
-    public static class Globals
+    public static partial class Globals
     {
         public static MiraTra mvrScript;
         public static MVRPluginManager manager;

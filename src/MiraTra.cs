@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 
 using MVR.FileManagement;
-using MiraTra.Utils;
 using SimpleJSON;
 using MVR.FileManagementSecure;
 

@@ -292,6 +292,15 @@ namespace MiraTra
 
         private static void HubInfo(string url, string id)
         {
+            UnityMainThreadDispatcher.Instance().Enqueue(GetHubInfo(url, id));
+        }
+
+        public static System.Collections.IEnumerator GetHubInfo(string url, string id)
+        {
+            var request = UnityEngine.Networking.UnityWebRequest.Get(url);
+            yield return request.SendWebRequest();
+            if (request.isNetworkError || request.isHttpError) WebUtils.BackError(id, request.error);
+            else WebUtils.BackResult(id, request.downloadHandler.text);
         }
 
         private static bool IsPackageFolderName(string name)

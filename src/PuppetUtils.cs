@@ -76,7 +76,7 @@ namespace MiraTra
         /// Returns true when there is no source to apply, and false only when the source atom
         /// cannot be loaded. A null atom still counts as success once the state is found.
         /// </summary>
-        public static bool ApplyAtomConfig(AtomConfi config, Atom atom, bool isReload)
+        public static bool ApplyAtomConfig(AtomConfi config, Atom atom, bool isReload = false)
         {
             if (config.source == null) return true;
             JSONClass atomState = FM.GetAtom(config.source.path, config.source.uid);

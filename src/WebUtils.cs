@@ -3,7 +3,6 @@ using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 using MVR.FileManagement;
-using MiraTra.Utils;
 using ZenFulcrum.EmbeddedBrowser;
 using SimpleJSON;
 
