@@ -177,7 +177,7 @@ namespace UnityEngine
     }
 
     /// <summary>Positions and rotations are kept local and worked out through the parents; reads and writes are safe from any thread.</summary>
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal static readonly object sync = new object();
         [NonSerialized] Transform _parent;
@@ -187,7 +187,6 @@ namespace UnityEngine
         Vector3 _localScale = new Vector3(1, 1, 1);
 
         public Transform parent => _parent;
-        public IEnumerator GetEnumerator() { lock (sync) return children.ToList().GetEnumerator(); }
 
         public Vector3 localPosition { get { lock (sync) return _localPosition; } set { lock (sync) _localPosition = value; } }
         public Quaternion localRotation { get { lock (sync) return _localRotation; } set { lock (sync) _localRotation = value; } }
@@ -377,7 +376,7 @@ namespace UnityEngine
     }
 
     public enum Space { World, Self }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum SendMessageOptions { DontRequireReceiver }
     public enum RenderMode { WorldSpace }
     public enum TextAnchor { MiddleCenter }
 
