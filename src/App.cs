@@ -79,7 +79,7 @@ namespace MiraTra
                     SuperController.singleton.StartCoroutine(_panel.Init("chats/motion", json));
                 } else
                 {
-                    SuperController.singleton.StartCoroutine(_panel.Init("chats/search?", null));
+                    SuperController.singleton.StartCoroutine(_panel.Init("chats/search", null));
                 }
             } else
             {

@@ -29,10 +29,14 @@ namespace MiraTra
         public override void Init()
         {
             // A single app object is kept per scene; a second instance of the script returns here
-            // and does not touch the globals.
+            // and takes over the globals only when the earlier script was destroyed.
             var same = GameObject.Find("MiraTraApp");
 
             if (same != null) {
+                if (Globals.mvrScript == null) {
+                    Globals.mvrScript = this;
+                    Globals.manager = manager;
+                }
                 return;
             }
 

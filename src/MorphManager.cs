@@ -133,7 +133,7 @@ namespace MiraTra {
            Dictionary<string, float> changes = MorphChanges(mode);
            if (changes.Count == 0) return null;
            foreach (var kv in changes) {
-               j[kv.Key] = kv.Value.ToString();
+               j[kv.Key] = kv.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
            }
            return j;
        }

@@ -132,7 +132,10 @@ namespace MiraTra
 
         private static void _UpdateMotion(JSONNode body, string id)
         {
-            if (Globals.app.motionJn == null) return;
+            if (Globals.app.motionJn == null) {
+                WebUtils.BackError(id, "no motion");
+                return;
+            }
             var o = body.AsObject;
             foreach (var k in o.Keys) {
                 Globals.app.motionJn[k] = o[k];

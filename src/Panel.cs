@@ -22,7 +22,7 @@ namespace MiraTra
         private GameObject moreOptionsGameObject;
         private Button vamSceneBrowserButton;
 
-        public IEnumerator Init(string path = "chats/search?", JSONClass payload = null)
+        public IEnumerator Init(string path = "chats/search", JSONClass payload = null)
         {
             if (payload == null) payload = new JSONClass();
             string uid = "MCWebBrowser";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using SimpleJSON;
 using UnityEngine;
@@ -34,28 +35,27 @@ namespace MiraTra
         public static SimpleJSON.JSONNode Vector3JSON2(Vector3 v)
         {
             SimpleJSON.JSONNode s = SimpleJSON.JSONNode.Parse("{}");
-            s["x"] = roundUp(v.x).ToString();
-            s["y"] = roundUp(v.y).ToString();
-            s["z"] = roundUp(v.z).ToString();
+            s["x"] = roundUp(v.x).ToString(CultureInfo.InvariantCulture);
+            s["y"] = roundUp(v.y).ToString(CultureInfo.InvariantCulture);
+            s["z"] = roundUp(v.z).ToString(CultureInfo.InvariantCulture);
             return s;
         }
         /// <summary>
-        /// Produces "x,y,z". The result depends on the current culture, so a comma decimal
-        /// separator would break the split in JSONVector3.
+        /// Produces "x,y,z", with invariant-culture numbers so JSONVector3 can split it.
         /// </summary>
         public static string Vector3JSON(Vector3 v)
         {
             List<string> l = new List<string>
             {
-                roundUp(v.x).ToString(),
-                roundUp(v.y).ToString(),
-                roundUp(v.z).ToString()
+                roundUp(v.x).ToString(CultureInfo.InvariantCulture),
+                roundUp(v.y).ToString(CultureInfo.InvariantCulture),
+                roundUp(v.z).ToString(CultureInfo.InvariantCulture)
             };
             return String.Join(",", l.ToArray());
         }
         public static Vector3 JSONVector32(SimpleJSON.JSONNode data)
         {
-            return new Vector3(float.Parse(data["x"]), float.Parse(data["y"]), float.Parse(data["z"]));
+            return new Vector3(float.Parse(data["x"], CultureInfo.InvariantCulture), float.Parse(data["y"], CultureInfo.InvariantCulture), float.Parse(data["z"], CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// Expects exactly the comma-separated form written by Vector3JSON. Fewer than three parts
@@ -64,16 +64,16 @@ namespace MiraTra
         public static Vector3 JSONVector3(string data)
         {
             string[] ss = data.Split(',');
-            return new Vector3(float.Parse(ss[0]), float.Parse(ss[1]), float.Parse(ss[2]));
+            return new Vector3(float.Parse(ss[0], CultureInfo.InvariantCulture), float.Parse(ss[1], CultureInfo.InvariantCulture), float.Parse(ss[2], CultureInfo.InvariantCulture));
         }
 
         public static SimpleJSON.JSONNode QuaternionJSON2(Quaternion q)
         {
             SimpleJSON.JSONNode s = SimpleJSON.JSONNode.Parse("{}");
-            s["x"] = roundUp(q.x).ToString();
-            s["y"] = roundUp(q.y).ToString();
-            s["z"] = roundUp(q.z).ToString();
-            s["w"] = roundUp(q.w).ToString();
+            s["x"] = roundUp(q.x).ToString(CultureInfo.InvariantCulture);
+            s["y"] = roundUp(q.y).ToString(CultureInfo.InvariantCulture);
+            s["z"] = roundUp(q.z).ToString(CultureInfo.InvariantCulture);
+            s["w"] = roundUp(q.w).ToString(CultureInfo.InvariantCulture);
             return s;
         }
         /// <summary>
@@ -83,29 +83,29 @@ namespace MiraTra
         {
             List<string> l = new List<string>
             {
-                roundUp(q.x).ToString(),
-                roundUp(q.y).ToString(),
-                roundUp(q.z).ToString(),
-                roundUp(q.w).ToString()
+                roundUp(q.x).ToString(CultureInfo.InvariantCulture),
+                roundUp(q.y).ToString(CultureInfo.InvariantCulture),
+                roundUp(q.z).ToString(CultureInfo.InvariantCulture),
+                roundUp(q.w).ToString(CultureInfo.InvariantCulture)
             };
             return String.Join(",", l.ToArray());
         }
         public static Quaternion JSONQuaternion2(SimpleJSON.JSONNode data)
         {
             return new Quaternion(
-                float.Parse(data["x"]),
-                float.Parse(data["y"]),
-                float.Parse(data["z"]),
-                float.Parse(data["w"]));
+                float.Parse(data["x"], CultureInfo.InvariantCulture),
+                float.Parse(data["y"], CultureInfo.InvariantCulture),
+                float.Parse(data["z"], CultureInfo.InvariantCulture),
+                float.Parse(data["w"], CultureInfo.InvariantCulture));
         }
         public static Quaternion JSONQuaternion(string data)
         {
             string[] ss = data.Split(',');
             return new Quaternion(
-                float.Parse(ss[0]),
-                float.Parse(ss[1]),
-                float.Parse(ss[2]),
-                float.Parse(ss[3]));
+                float.Parse(ss[0], CultureInfo.InvariantCulture),
+                float.Parse(ss[1], CultureInfo.InvariantCulture),
+                float.Parse(ss[2], CultureInfo.InvariantCulture),
+                float.Parse(ss[3], CultureInfo.InvariantCulture));
         }
     }
 }

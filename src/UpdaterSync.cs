@@ -32,6 +32,7 @@ namespace MiraTra {
                    Target target = updater != null ? (updater.targets.ContainsKey(nameJ) ? updater.targets[nameJ] : null) : null;
                    SimpleJSON.JSONNode transformJ = targetJ["t"];
                    FreeControllerV3 fc = atom.GetStorableByID(nameJ) as FreeControllerV3;
+                   if (fc == null) continue;
                    TransformUtils.JSONTransform(fc.transform, transformJ);
                    if (target != null) target.Overwrite();
                }
@@ -53,7 +54,7 @@ namespace MiraTra {
            if (morphsJ != null) {
                SimpleJSON.JSONClass morphsK = morphsJ.AsObject;
                foreach(string uid in morphsK.Keys) {
-                   float morph = float.Parse(morphsK[uid]);
+                   float morph = float.Parse(morphsK[uid], System.Globalization.CultureInfo.InvariantCulture);
                    foreach(DAZMorphBank bank in new[]{selector.morphBank1, 
                                                       selector.morphBank2, 
                                                       selector.morphBank3}) {

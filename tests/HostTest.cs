@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -27,6 +28,7 @@ public abstract class HostTest : IDisposable
     protected const string OwnPackageSource = @",'source':{'path':'AddonPackages\\MiraTra.MiraTra.1.var:\\Saves\\scene\\main.json','uid':'Person'}";
 
     readonly string before = Environment.CurrentDirectory;
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
     readonly string folder = Path.Combine(Path.GetTempPath(), "miratra-" + Guid.NewGuid().ToString("N"));
     protected readonly SuperController host;
     protected readonly MiraTra.MiraTra plugin;
@@ -45,6 +47,7 @@ public abstract class HostTest : IDisposable
         host.Quit();
         Const.UpdateInterval = 50;
         Environment.CurrentDirectory = before;
+        CultureInfo.CurrentCulture = culture;
         Directory.Delete(folder, true);
     }
 

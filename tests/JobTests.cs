@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -42,7 +43,7 @@ public class JobTests : HostTest
         AssertNear(host.centerCameraTarget.position + new Vector3(0.4f, 0, -1), Control("MCWebBrowser").position);
         Assert.Equal(0.4f, panel.GetStorableByID("scale").transform.localScale.x);
         Assert.Same(Control("[CameraRig]"), panel.transform.parent);
-        Assert.StartsWith("https://chat-app.example/chats/search??payload=", PanelUrl);
+        Assert.StartsWith("https://chat-app.example/chats/search?payload=", PanelUrl);
         Assert.Equal("{}", Param("payload").ToString());
         Assert.Equal(J("{'env':'vam','ctx':'1','ver':'38','local':'{}'}"), Param("context").ToString());
         Assert.Equal(J("{'result':[]}"), Back(Exec("/packages")));
@@ -76,6 +77,9 @@ public class JobTests : HostTest
         Assert.Null(Globals.mvrScript);
         Assert.Same(app, Globals.app);
         Assert.NotNull(GameObject.Find("MiraTraApp"));
+        var again = host.AddPlugin<MiraTra.MiraTra>();
+        Assert.Same(again, Globals.mvrScript);
+        Assert.Same(app, Globals.app);
     }
 
     [Fact]
@@ -140,8 +144,7 @@ public class JobTests : HostTest
     public void J09_update_motion_merges_into_a_queued_motion_only()
     {
         Load();
-        var none = Exec("/update-motion", "{'x':'1'}");
-        Assert.DoesNotContain(Page("miraTraBack"), e => e[1] == none);
+        Assert.Equal(J("{'error':'no motion'}"), Back(Exec("/update-motion", "{'x':'1'}")));
         Exec("/create", "{'chatId':'c1','x':'0'}");
         Assert.Equal(J("{'result':{}}"), Back(Exec("/update-motion", "{'x':'1','y':'2'}")));
         Load();
@@ -250,10 +253,11 @@ public class JobTests : HostTest
         Assert.True(Atom("x").collisionEnabled);
         BobAndEve();
         Assert.True(WaitFor(() => Updates("MC_bob_a1").Any(u => u["ts"] != null)));
-        Exec("/sync", "{'id':'u2','info':{'us':[{'i':'MC_bob_a1','ts':[{'n':'headControl','t':{'p':'1,2,3','r':'0,0,0,1'}}]," +
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        Exec("/sync", "{'id':'u2','info':{'us':[{'i':'MC_bob_a1','ts':[{'n':'noControl','t':{'p':'1,1,1','r':'0,0,0,1'}},{'n':'headControl','t':{'p':'1.5,2,3','r':'0,0,0,1'}}]," +
             "'tbl':{'collisionEnabled':'1'},'ms':{'Smile':'0.9'},'cs':{'Shirt':'0'},'hs':{'Short':'0'}}]}}");
         var before = Page("miraTraSync").Count;
-        AssertNear(new Vector3(1, 2, 3), Control("MC_bob_a1", "headControl").position);
+        AssertNear(new Vector3(1.5f, 2, 3), Control("MC_bob_a1", "headControl").position);
         Assert.True(Atom("MC_bob_a1").collisionEnabled);
         var geometry = Geometry("MC_bob_a1");
         Assert.Equal(0.9f, geometry.morphBank1.GetMorphByUid("Smile").morphValue);
