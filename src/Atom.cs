@@ -23,7 +23,7 @@ namespace MiraTra
             };
         }
     }
-    public class AtomConfi
+    public class AtomConfig
     {
         public string ns { get; set; }
         public string uid { get; set; }
@@ -36,9 +36,9 @@ namespace MiraTra
         /// Missing isMe gives false and missing permission gives 0, so such an atom can only be
         /// controlled when isMe is set.
         /// </summary>
-        public static AtomConfi genJN(string ns, JSONClass json)
+        public static AtomConfig genJN(string ns, JSONClass json)
         {
-            return new AtomConfi
+            return new AtomConfig
             {
                 ns = ns,
                 isMe = json.HasKey("isMe") ? json["isMe"].AsBool : false,

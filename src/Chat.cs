@@ -7,7 +7,7 @@ namespace MiraTra
     {
         public JSONClass json;
         public string id { get; set; }
-        public List<AtomConfi> atoms = new List<AtomConfi>();
+        public List<AtomConfig> atoms = new List<AtomConfig>();
         public List<ChatterJN> chatters = new List<ChatterJN>();
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace MiraTra
                 {
                     foreach (JSONClass jatom in jatoms)
                     {
-                        chat.atoms.Add(AtomConfi.genJN(null, jatom));
+                        chat.atoms.Add(AtomConfig.genJN(null, jatom));
                     }
                 }
             }

@@ -10,7 +10,7 @@ namespace MiraTra
         public ChatterInfoJN info { get; set; }
         private string username { get; set; }
         public bool isMe { get; set; }
-        public List<AtomConfi> atoms = new List<AtomConfi>();
+        public List<AtomConfig> atoms = new List<AtomConfig>();
 
         /// <summary>
         /// The chatter's atoms take the username as namespace, so username must be read before the
@@ -36,7 +36,7 @@ namespace MiraTra
                     // throws here.
                     foreach (JSONClass jatom in jatoms)
                     {
-                        c.atoms.Add(AtomConfi.genJN(c.username, jatom));
+                        c.atoms.Add(AtomConfig.genJN(c.username, jatom));
                     }
                 }
             }

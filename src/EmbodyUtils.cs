@@ -44,7 +44,7 @@ namespace MiraTra
         /// Does nothing when the atom has no PluginManager storable. Existing plugins with the same
         /// author and name are left in place, and no second copy is added.
         /// </summary>
-        public static void AddPlugins(JSONClass atomJSON, Atom atom, AtomConfi config)
+        public static void AddPlugins(JSONClass atomJSON, Atom atom, AtomConfig config)
         {
             JSONClass pluginManager = getPluginManager(atomJSON);
             if (pluginManager == null) return;
@@ -76,7 +76,7 @@ namespace MiraTra
             }
         }
 
-        private static bool shouldAdd(JSONClass atomJSON, PluginSetting setting, AtomConfi config)
+        private static bool shouldAdd(JSONClass atomJSON, PluginSetting setting, AtomConfig config)
         {
             if (!shouldAddKind(setting, config.isMe)) return false;
             if (!shouldAddGender(atomJSON, setting)) return false;

@@ -24,7 +24,7 @@ namespace MiraTra {
            var old = new Dictionary<string, Updater>(Updaters);
            var flesh = new Dictionary<string, Updater>();
  
-           List<List<AtomConfi>> atomConfigsList = new List<List<AtomConfi>>();
+           List<List<AtomConfig>> atomConfigsList = new List<List<AtomConfig>>();
            if (chat != null) {
                atomConfigsList.Add(chat.atoms);
                atomConfigsList.AddRange(from c in chat.chatters select c.atoms);

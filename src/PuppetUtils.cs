@@ -63,7 +63,7 @@ namespace MiraTra
         /// Reports a change when either the source path or the uid differs. A null config or source
         /// compares as null on both fields.
         /// </summary>
-        public static bool isChanged(AtomConfi prev, AtomConfi next)
+        public static bool isChanged(AtomConfig prev, AtomConfig next)
         {
             string a = prev?.source?.path;
             string b = next?.source?.path;
@@ -76,7 +76,7 @@ namespace MiraTra
         /// Returns true when there is no source to apply, and false only when the source atom
         /// cannot be loaded. A null atom still counts as success once the state is found.
         /// </summary>
-        public static bool ApplyAtomConfig(AtomConfi config, Atom atom, bool isReload = false)
+        public static bool ApplyAtomConfig(AtomConfig config, Atom atom, bool isReload = false)
         {
             if (config.source == null) return true;
             JSONClass atomState = FM.GetAtom(config.source.path, config.source.uid);

@@ -3,7 +3,7 @@ using UnityEngine;
  
 namespace MiraTra {
    public class Updater {
-       public AtomConfi atomConfig;
+       public AtomConfig atomConfig;
        public string uid;
  
        private Atom atom;
@@ -35,7 +35,7 @@ namespace MiraTra {
            };
        }
  
-       public Updater(Atom atom, AtomConfi atomConfig, bool applied) {
+       public Updater(Atom atom, AtomConfig atomConfig, bool applied) {
            this.atom = atom;
            this.atomConfig = atomConfig;
            this.applied = applied;
@@ -54,7 +54,7 @@ namespace MiraTra {
            }
        }
  
-       public void UpdateAtomConfig(AtomConfi atomConfig) {
+       public void UpdateAtomConfig(AtomConfig atomConfig) {
            if (PuppetUtils.isChanged(this.atomConfig, atomConfig)) {
                applied = PuppetUtils.ApplyAtomConfig(atomConfig, atom, true);
            }

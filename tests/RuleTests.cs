@@ -65,7 +65,7 @@ public class RuleTests : HostTest
     static string Plugins(string plugins, bool isMe, string storable = "PluginManager")
     {
         var atom = JSON.Parse(J("{'storables':[{'id':'" + storable + "','plugins':{" + plugins + "}}]}")).AsObject;
-        EmbodyUtils.AddPlugins(atom, null, new AtomConfi { isMe = isMe });
+        EmbodyUtils.AddPlugins(atom, null, new AtomConfig { isMe = isMe });
         var added = atom["storables"].AsArray.Skip(1).Select(s => s["id"].Value);
         return atom["storables"].AsArray.First()["plugins"].ToString() + " " + string.Join(" ", added);
     }
