@@ -40,7 +40,7 @@ namespace MiraTra {
        }
  
        public Dictionary<string, bool> ClothingChanges(int mode) {
-           if (mode.Equals(TAStation.ModeDiff)) return diffClothings;
+           if (mode.Equals(Station.ModeDiff)) return diffClothings;
  
            Dictionary<string, bool> changes = new Dictionary<string, bool>();
            HashSet<string> newActive = new HashSet<string>();
@@ -63,7 +63,7 @@ namespace MiraTra {
        }
  
        public Dictionary<string, bool> HairChanges(int mode) {
-           if (mode.Equals(TAStation.ModeDiff)) return diffHairs;
+           if (mode.Equals(Station.ModeDiff)) return diffHairs;
  
            Dictionary<string, bool> changes = new Dictionary<string, bool>();
            HashSet<string> newActive = new HashSet<string>();
@@ -86,7 +86,7 @@ namespace MiraTra {
        }
  
        public Dictionary<string, float> MorphChanges(int mode) {
-           if (mode.Equals(TAStation.ModeDiff)) return diffMorphs;
+           if (mode.Equals(Station.ModeDiff)) return diffMorphs;
  
            Dictionary<string, float> changes = new Dictionary<string, float>();
            Dictionary<string, float> newActive = new Dictionary<string, float>();

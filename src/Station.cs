@@ -7,6 +7,12 @@ namespace MiraTra
 {
     public class Station
     {
+        /// <summary>
+        /// Sync modes: 0 on each tick sends what changed since the last tick; ModeDiff, when the page
+        /// asks for the whole state, sends all that changed since the atom was taken over.
+        /// </summary>
+        public const int ModeDiff = 1;
+
         private StationThread thread = new StationThread();
         public StationLabel label = new StationLabel();
         public ChatJN chat;

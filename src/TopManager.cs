@@ -15,7 +15,7 @@ namespace MiraTra {
        }
  
        public Dictionary<string, bool> BoolChanges(int mode) {
-           if (mode.Equals(TAStation.ModeDiff)) return diffBools;
+           if (mode.Equals(Station.ModeDiff)) return diffBools;
  
            Dictionary<string, bool> changes = new Dictionary<string, bool>();
            HashSet<string> newActive = new HashSet<string>();

@@ -95,15 +95,15 @@ namespace MiraTra {
            if (topJ != null) j[Key.TopBool] = topJ;
  
            if (morphManager != null) {
-               if (mode.Equals(TAStation.ModeDiff) || _forceTick % 3 == 0) {
+               if (mode.Equals(Station.ModeDiff) || _forceTick % 3 == 0) {
                    SimpleJSON.JSONNode morphJ = morphManager.MorphJSON(mode);
                    if (morphJ != null) j[Key.Morph] = morphJ;
                }
-               if (mode.Equals(TAStation.ModeDiff) || _forceTick % 3 == 1) {
+               if (mode.Equals(Station.ModeDiff) || _forceTick % 3 == 1) {
                    SimpleJSON.JSONNode clothingJ = morphManager.ClothingJSON(mode);
                    if (clothingJ != null) j[Key.Clothing] = clothingJ;
                }
-               if (mode.Equals(TAStation.ModeDiff) || _forceTick % 3 == 2) {
+               if (mode.Equals(Station.ModeDiff) || _forceTick % 3 == 2) {
                    SimpleJSON.JSONNode hairJ = morphManager.HairJSON(mode);
                    if (hairJ != null) j[Key.Hair] = hairJ;
                }

@@ -16,7 +16,7 @@ namespace MiraTra {
  
        public SimpleJSON.JSONNode JSON(int mode) {
            SimpleJSON.JSONClass j = new SimpleJSON.JSONClass();
-           if (mode.Equals(TAStation.ModeDiff) || url != webBrowser.navigatedURLText.text) {
+           if (mode.Equals(Station.ModeDiff) || url != webBrowser.navigatedURLText.text) {
                url = webBrowser.navigatedURLText.text;
                j.Add("url", url);
            }

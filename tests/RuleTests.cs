@@ -120,7 +120,7 @@ public class RuleTests : HostTest
         atom.collisionEnabled = false;
         Assert.Equal(J("{'collisionEnabled':'0'}"), top.BoolJSON(0).ToString());
         Assert.Null(top.BoolJSON(0));
-        Assert.Equal(J("{'collisionEnabled':'0'}"), top.BoolJSON(TAStation.ModeDiff).ToString());
+        Assert.Equal(J("{'collisionEnabled':'0'}"), top.BoolJSON(Station.ModeDiff).ToString());
 
         var smile = geometry.morphBank1.GetMorphByUid("Smile");
         smile.SetValue(0.54f);
@@ -135,7 +135,7 @@ public class RuleTests : HostTest
         Assert.Equal(J("{'Long':'1'}"), morphs.HairJSON(0).ToString());
         Assert.Null(morphs.ClothingJSON(0));
         Assert.Equal(J("{'Smile':'0'} {'Shirt':'0'} {'Long':'1'}"),
-            $"{morphs.MorphJSON(TAStation.ModeDiff)} {morphs.ClothingJSON(TAStation.ModeDiff)} {morphs.HairJSON(TAStation.ModeDiff)}");
+            $"{morphs.MorphJSON(Station.ModeDiff)} {morphs.ClothingJSON(Station.ModeDiff)} {morphs.HairJSON(Station.ModeDiff)}");
     }
 
     [Fact]
