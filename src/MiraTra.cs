@@ -30,7 +30,7 @@ namespace MiraTra
         {
             // A single app object is kept per scene; a second instance of the script returns here
             // and takes over the globals only when the earlier script was destroyed.
-            var same = GameObject.Find("MiraTraApp");
+            var same = GameObject.Find(Const.AppName);
 
             if (same != null) {
                 if (Globals.mvrScript == null) {
@@ -45,7 +45,7 @@ namespace MiraTra
             Globals.mvrScript = this;
             Globals.manager = manager;
             
-            appGO = new GameObject("MiraTraApp");
+            appGO = new GameObject(Const.AppName);
             // The dispatcher is added first, so it exists when App initialises.
             appGO.AddComponent<UnityMainThreadDispatcher>();
             app = appGO.AddComponent<App>();

@@ -11,76 +11,76 @@ namespace MiraTra
             var body = JSON.Parse(bodyStr);
             switch (path)
             {
-                case "/start":
+                case GameType.Start:
                     _Start();
                     break;
-                case "/chat":
-                case "/rtc":
+                case GameType.Chat:
+                case GameType.Rtc:
                     _Chat(body);
                     break;
-                case "/create":
-                case "/join":
+                case GameType.Create:
+                case GameType.Join:
                     _CreateOrJoin(body);
                     break;
-                case "/create-cancel":
-                case "/join-cancel":
+                case GameType.CreateCancel:
+                case GameType.JoinCancel:
                     _Cancel();
                     break;
-                case "/reload":
+                case GameType.Reload:
                     _Reload(body);
                     break;
-                case "/update-sync":
+                case GameType.UpdateSync:
                     _UpdateSync(body);
                     break;
-                case "/update-motion":
+                case GameType.UpdateMotion:
                     _UpdateMotion(body, id);
                     break;
-                case "/hub":
+                case GameType.Hub:
                     _Hub(body);
                     break;
                 case "/hub-info":
                     _HubInfo(body, id);
                     break;
-                case "/open-url":
+                case GameType.OpenUrl:
                     _OpenUrl(body);
                     break;
-                case "/user-data":
+                case GameType.UserData:
                     _UserData(body);
                     break;
-                case "/ask-init":
+                case GameType.AskInit:
                     _AskInit();
                     break;
-                case "/sync":
+                case GameType.Sync:
                     _Sync(body);
                     break;
-                case "/received":
+                case GameType.Received:
                     _Received(body);
                     break;
-                case "/create-local":
+                case GameType.CreateLocal:
                     _CreateLocal(body);
                     break;
-                case "/packages":
+                case GameType.Packages:
                     _Packages(id);
                     break;
-                case "/check-packages":
+                case GameType.CheckPackages:
                     _CheckPackages(body, id);
                     break;
-                case "/scenes":
+                case GameType.Scenes:
                     _Scenes(body, id);
                     break;
-                case "/scene":
+                case GameType.Scene:
                     _Scene(body, id);
                     break;
-                case "/motion-scene":
+                case GameType.MotionScene:
                     _MotionScene(id);
                     break;
-                case "/web-open-url":
+                case GameType.WebOpenUrl:
                     _WebOpenUrl(body);
                     break;
-                case "/set-atom-info":
+                case GameType.SetAtomInfo:
                     _SetAtomInfo(body);
                     break;
-                case "/playing-config":
+                case GameType.PlayingConfig:
                     _PlayingConfig(body);
                     break;
             }
@@ -251,7 +251,7 @@ namespace MiraTra
 
         private static void _AskInit()
         {
-            StationSync.Sync(1);
+            StationSync.Sync(Station.ModeDiff);
         }
 
         private static void _WebOpenUrl(JSONNode body)

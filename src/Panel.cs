@@ -94,7 +94,7 @@ namespace MiraTra
             canvasScaler.scaleFactor = 100f;
             canvasScaler.dynamicPixelsPerUnit = 1f;
             obj.AddComponent<GraphicRaycaster>();
-            vamUILaunchButton = UI.CreateUIButton(launchButtonCanvas.gameObject, 60, 36, "MiraTra", 20, 0, 0, 0);
+            vamUILaunchButton = UI.CreateUIButton(launchButtonCanvas.gameObject, 60, 36, "MiraTra", 20, 0, 0, AnchorPresets.none);
             vamUILaunchButton.buttonColor = Color.black;
             vamUILaunchButton.textColor = Color.white;
 

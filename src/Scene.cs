@@ -28,7 +28,7 @@ namespace MiraTra
         {
             var j = new JSONClass();
             j["type"] = "lobby";
-            j["lobbyIdx"] = 2.ToString();
+            j["lobbyIdx"] = Const.LobbyIdx.ToString();
             return j;
         }
     }

@@ -115,7 +115,7 @@ namespace MiraTra
                 if (o != null) ja.Add(o);
             }
             if (ja.Count == 0) return null;
-            j["us"] = ja;
+            j[Updater.Key.Updater] = ja;
             return j;
         }
 

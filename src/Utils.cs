@@ -24,7 +24,7 @@ namespace MiraTra
             JSONClass ctx = new JSONClass();
             ctx["env"] = "vam";
             ctx["ctx"] = Const.Ctx;
-            ctx["ver"] = "38";
+            ctx["ver"] = Const.Ver;
             // Embeds the newest user-data file's text as a string, or "{}" when none exists.
             ctx["local"] = FM.ReadUserData();
             return ctx;
