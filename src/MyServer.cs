@@ -234,9 +234,9 @@ namespace MiraTra
             WebUtils.BackResult(id, arr);
         }
 
-        private static void _Scene(JSONNode _body, string id)
+        private static void _Scene(JSONNode body, string id)
         {
-            var scene = _body["scene"].Value;
+            var scene = body["scene"].Value;
             var j = new JSONClass();
             j["atoms"] = FM.ReadAtoms(scene);
 

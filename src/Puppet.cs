@@ -22,7 +22,7 @@ namespace MiraTra {
  
        public IEnumerator ExecChat(ChatJN chat) {
            var old = new Dictionary<string, Updater>(Updaters);
-           var flesh = new Dictionary<string, Updater>();
+           var fresh = new Dictionary<string, Updater>();
  
            List<List<AtomConfig>> atomConfigsList = new List<List<AtomConfig>>();
            if (chat != null) {
@@ -36,7 +36,7 @@ namespace MiraTra {
                    if (old.ContainsKey(uid)) {
                        var updater = old[uid];
                        updater.UpdateAtomConfig(atomConfig);
-                       flesh[uid] = updater;
+                       fresh[uid] = updater;
                        old.Remove(uid);
                    }
                    else {
@@ -53,7 +53,7 @@ namespace MiraTra {
                            }
                        }
                        var atom = SuperController.singleton.GetAtomByUid(uid);
-                       flesh[uid] = new Updater(atom, atomConfig, applied);
+                       fresh[uid] = new Updater(atom, atomConfig, applied);
                    }
                }
            }
@@ -63,7 +63,7 @@ namespace MiraTra {
               var atom = SuperController.singleton.GetAtomByUid(updater.uid);
               if (atom != null) SuperController.singleton.RemoveAtom(atom);
            }
-           Updaters = flesh;
+           Updaters = fresh;
        }
  
        public IEnumerator WaitForEmbody(Atom atom) {

@@ -36,12 +36,12 @@ namespace MiraTra {
            }
            var diffPosition = (fc.transform.position - positionPrev).sqrMagnitude;
            var diffRotation = Quaternion.Angle(fc.transform.rotation, rotationPrev);
-           const double posCondMale = 0.001;
-           var posCompareMale = atom.type.Equals("Person") ? posCondMale : 0.001;
-           const int angCondMale = 3;
-           var angCompareMale = atom.type.Equals("Person") ? angCondMale : 7;
+           const double posCondPerson = 0.001;
+           var posCompare = atom.type.Equals("Person") ? posCondPerson : 0.001;
+           const int angCondPerson = 3;
+           var angCompare = atom.type.Equals("Person") ? angCondPerson : 7;
  
-           var result = diffPosition > posCompareMale || diffRotation > angCompareMale;
+           var result = diffPosition > posCompare || diffRotation > angCompare;
            return result;
        }
  

@@ -9,14 +9,14 @@ namespace MiraTra
 {
     public class TransformUtils
     {
-        public static int RoundUp = 1000;
+        public static int RoundDown = 1000;
         /// <summary>
-        /// This actually floors toward negative infinity, not up. With RoundUp 1000, 1.2349 becomes
-        /// 1.234 and -1.2341 becomes -1.235.
+        /// Floors toward negative infinity. With RoundDown 1000, 1.2349 becomes 1.234 and -1.2341
+        /// becomes -1.235.
         /// </summary>
-        public static float roundUp(float v)
+        public static float roundDown(float v)
         {
-            return ((float)Math.Floor(v * RoundUp))/RoundUp;
+            return ((float)Math.Floor(v * RoundDown))/RoundDown;
         }
 
         public static SimpleJSON.JSONNode TransformJSON(Transform transform)
@@ -35,9 +35,9 @@ namespace MiraTra
         public static SimpleJSON.JSONNode Vector3JSON2(Vector3 v)
         {
             SimpleJSON.JSONNode s = SimpleJSON.JSONNode.Parse("{}");
-            s["x"] = roundUp(v.x).ToString(CultureInfo.InvariantCulture);
-            s["y"] = roundUp(v.y).ToString(CultureInfo.InvariantCulture);
-            s["z"] = roundUp(v.z).ToString(CultureInfo.InvariantCulture);
+            s["x"] = roundDown(v.x).ToString(CultureInfo.InvariantCulture);
+            s["y"] = roundDown(v.y).ToString(CultureInfo.InvariantCulture);
+            s["z"] = roundDown(v.z).ToString(CultureInfo.InvariantCulture);
             return s;
         }
         /// <summary>
@@ -47,9 +47,9 @@ namespace MiraTra
         {
             List<string> l = new List<string>
             {
-                roundUp(v.x).ToString(CultureInfo.InvariantCulture),
-                roundUp(v.y).ToString(CultureInfo.InvariantCulture),
-                roundUp(v.z).ToString(CultureInfo.InvariantCulture)
+                roundDown(v.x).ToString(CultureInfo.InvariantCulture),
+                roundDown(v.y).ToString(CultureInfo.InvariantCulture),
+                roundDown(v.z).ToString(CultureInfo.InvariantCulture)
             };
             return String.Join(",", l.ToArray());
         }
@@ -70,10 +70,10 @@ namespace MiraTra
         public static SimpleJSON.JSONNode QuaternionJSON2(Quaternion q)
         {
             SimpleJSON.JSONNode s = SimpleJSON.JSONNode.Parse("{}");
-            s["x"] = roundUp(q.x).ToString(CultureInfo.InvariantCulture);
-            s["y"] = roundUp(q.y).ToString(CultureInfo.InvariantCulture);
-            s["z"] = roundUp(q.z).ToString(CultureInfo.InvariantCulture);
-            s["w"] = roundUp(q.w).ToString(CultureInfo.InvariantCulture);
+            s["x"] = roundDown(q.x).ToString(CultureInfo.InvariantCulture);
+            s["y"] = roundDown(q.y).ToString(CultureInfo.InvariantCulture);
+            s["z"] = roundDown(q.z).ToString(CultureInfo.InvariantCulture);
+            s["w"] = roundDown(q.w).ToString(CultureInfo.InvariantCulture);
             return s;
         }
         /// <summary>
@@ -83,10 +83,10 @@ namespace MiraTra
         {
             List<string> l = new List<string>
             {
-                roundUp(q.x).ToString(CultureInfo.InvariantCulture),
-                roundUp(q.y).ToString(CultureInfo.InvariantCulture),
-                roundUp(q.z).ToString(CultureInfo.InvariantCulture),
-                roundUp(q.w).ToString(CultureInfo.InvariantCulture)
+                roundDown(q.x).ToString(CultureInfo.InvariantCulture),
+                roundDown(q.y).ToString(CultureInfo.InvariantCulture),
+                roundDown(q.z).ToString(CultureInfo.InvariantCulture),
+                roundDown(q.w).ToString(CultureInfo.InvariantCulture)
             };
             return String.Join(",", l.ToArray());
         }

@@ -30,7 +30,7 @@ namespace MiraTra
             // The label always fills the button centred, whatever preset and offsets the button
             // itself receives.
             ReformatText(
-                textGO, width, height, fontSize: fontSize, anchorXOffset: 0.0f, anchorYOffset: 0.0f, anchorPreset: AnchorPresets.centre, textAlginment: TextAnchor.MiddleCenter, resizeTextForBestFit: false
+                textGO, width, height, fontSize: fontSize, anchorXOffset: 0.0f, anchorYOffset: 0.0f, anchorPreset: AnchorPresets.centre, textAlignment: TextAnchor.MiddleCenter, resizeTextForBestFit: false
             );
 
             buttonUID.label = label;
@@ -48,7 +48,7 @@ namespace MiraTra
         static void ReformatText(
             GameObject textGO, float width, float height, 
             int fontSize = 20, float anchorXOffset = 0.0f, float anchorYOffset = 0.0f, int anchorPreset = AnchorPresets.none, 
-            TextAnchor textAlginment = TextAnchor.MiddleCenter, bool resizeTextForBestFit = false
+            TextAnchor textAlignment = TextAnchor.MiddleCenter, bool resizeTextForBestFit = false
         ) {
             RectTransform rt = textGO.transform.GetComponent<RectTransform>();
             // Half scale with doubled size keeps the visible box the same, e.g. 200x40 becomes a
@@ -59,7 +59,7 @@ namespace MiraTra
             ResizeRecTransform(textGO, width, height, anchorXOffset, anchorYOffset, anchorPreset);
 
             Text text = textGO.transform.GetComponent<Text>();
-            text.alignment = textAlginment;
+            text.alignment = textAlignment;
             text.fontSize = fontSize;
             text.resizeTextForBestFit = resizeTextForBestFit;
         }
