@@ -34,8 +34,7 @@ namespace MiraTra
 
         public void SetChat(ChatJN chat_)
         {
-            bool eq = PuppetUtils.ChatEqual(chat, chat_);
-            if (eq) return;
+            if (PuppetUtils.ChatEqual(chat, chat_)) return;
             SuperController.singleton.StartCoroutine(Globals.app.puppet.UpdateChat(chat_));
         }
     }

@@ -41,8 +41,7 @@ namespace MiraTra {
            const int angCondPerson = 3;
            var angCompare = atom.type.Equals("Person") ? angCondPerson : 7;
  
-           var result = diffPosition > posCompare || diffRotation > angCompare;
-           return result;
+           return diffPosition > posCompare || diffRotation > angCompare;
        }
  
        public void Cut() {
