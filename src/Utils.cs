@@ -9,14 +9,14 @@ namespace MiraTra
     {
         public static string EncodeQuery(Dictionary<string, JSONNode> parameters)
         {
-            List<string> qq = new List<string>();
+            List<string> pairs = new List<string>();
             foreach (KeyValuePair<string, JSONNode> p in parameters)
             {
                 // Only values are escaped, and the JSON serialization of each value is what gets
                 // encoded. Keys are inserted raw.
-                qq.Add(p.Key + "=" + Uri.EscapeDataString(p.Value.ToString()));
+                pairs.Add(p.Key + "=" + Uri.EscapeDataString(p.Value.ToString()));
             }
-            return string.Join("&", qq.ToArray());
+            return string.Join("&", pairs.ToArray());
         }
 
         public static JSONClass GenContext()
