@@ -2,6 +2,7 @@
 // machines): each storable is a component on its own child object of the atom, and restoring an
 // atom applies a saved atom's JSON to them. Members the plugin calls only.
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SimpleJSON;
@@ -62,7 +63,8 @@ public class JSONStorable : MonoBehaviour
 
 public class FreeControllerV3 : JSONStorable
 {
-    static Vector3 Read(JSONNode v) => new Vector3(float.Parse(v["x"]), float.Parse(v["y"]), float.Parse(v["z"]));
+    static float Number(JSONNode v) => float.Parse(v, CultureInfo.InvariantCulture);
+    static Vector3 Read(JSONNode v) => new Vector3(Number(v["x"]), Number(v["y"]), Number(v["z"]));
 
     internal override void RestoreFromJSON(JSONClass json)
     {
@@ -134,7 +136,7 @@ public class DAZCharacterSelector : JSONStorable
         {
             var morph = morphBank1.GetMorphByUid(m["uid"]);
             if (morph == null) morphBank1.morphs.Add(morph = new DAZMorph { uid = m["uid"] });
-            morph.SetValue(float.Parse(m["value"]));
+            morph.SetValue(float.Parse(m["value"], CultureInfo.InvariantCulture));
         }
     }
 }
